@@ -1656,10 +1656,18 @@ namespace MonadTasks
             System.IO.StreamWriter pwdfile = null;
             try
             {
-                FileSecurity fileSecurity = new FileSecurity();
-                fileSecurity.SetAccessRuleProtection(true, false);
-                fileSecurity.AddAccessRule(new FileSystemAccessRule(WindowsIdentity.GetCurrent().User, FileSystemRights.FullControl, AccessControlType.Allow));
-                System.IO.FileStream pwdStream = new System.IO.FileStream(tmpPath, System.IO.FileMode.CreateNew, FileSystemRights.Write, System.IO.FileShare.None, 4096, System.IO.FileOptions.None, fileSecurity);
+                System.IO.FileStream pwdStream;
+                if (OperatingSystem.IsWindows())
+                {
+                    FileSecurity fileSecurity = new FileSecurity();
+                    fileSecurity.SetAccessRuleProtection(true, false);
+                    fileSecurity.AddAccessRule(new FileSystemAccessRule(WindowsIdentity.GetCurrent().User, FileSystemRights.FullControl, AccessControlType.Allow));
+                    pwdStream = System.IO.FileSystemAclExtensions.Create(new System.IO.FileInfo(tmpPath), System.IO.FileMode.CreateNew, FileSystemRights.Write, System.IO.FileShare.None, 4096, System.IO.FileOptions.None, fileSecurity);
+                }
+                else
+                {
+                    pwdStream = new System.IO.FileStream(tmpPath, new System.IO.FileStreamOptions { Mode = System.IO.FileMode.CreateNew, Access = System.IO.FileAccess.Write, Share = System.IO.FileShare.None, UnixCreateMode = System.IO.UnixFileMode.UserRead | System.IO.UnixFileMode.UserWrite });
+                }
                 pwdfile = new System.IO.StreamWriter(pwdStream);
 
                 for (int i = 0; i < password.Length; i++)
