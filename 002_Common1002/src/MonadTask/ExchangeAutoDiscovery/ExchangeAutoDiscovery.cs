@@ -33,13 +33,13 @@ namespace MonadTasks
             m_Password = UserPass;
             m_EmailAdress = this.GetEmailFromUserName();
 
+            trc = new TraceLog(m_ITrace);  //bug 388678
             if (m_EmailAdress == null)
             {
                 trc.Trace(1,(int) ExchangeLogTypes.ExchSrchrCategoryConstants.EXCH_SRCH_CAT_AUTODISCOVERY, "Could not find EmailAdress for user %s {0}", m_UserName);
                 retval = (int) ExchangeLogTypes.AD_MiscError.ERROR_MISC_INVLID_PARAM;
             }
 
-            trc = new TraceLog(m_ITrace);  //bug 388678
 
             return retval;
         }
