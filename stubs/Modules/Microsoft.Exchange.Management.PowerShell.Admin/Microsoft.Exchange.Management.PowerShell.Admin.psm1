@@ -65,6 +65,10 @@ function Get-PublicFolderDatabase
     {
         $list = @(Find-Database $org $Identity 'public folder')
     }
+    if ($Server)
+    {
+        $list = @($list | Where-Object { $_.Server -eq $Server })
+    }
     $list | Where-Object { $_ } | ForEach-Object { Select-DatabaseStatus $_ $Status }
 }
 
