@@ -31,6 +31,10 @@ namespace System.Management.Automation.Runspaces
             try
             {
                 Collection<PSObject> results = (input == null) ? pipeline.Invoke() : pipeline.Invoke(input);
+                if (pipeline.PipelineStateInfo.State == PipelineState.Stopped)
+                {
+                    throw new PipelineStoppedException();
+                }
                 errors = new ArrayList(pipeline.Error.NonBlockingRead());
                 return results;
             }

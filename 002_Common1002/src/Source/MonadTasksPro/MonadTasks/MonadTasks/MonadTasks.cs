@@ -302,7 +302,7 @@ namespace MonadTasks
             if (m_rc != null)
             {
                 PSSnapInException warning;
-                if (m_ExchangeSnapAdmin.Length == 0)
+                if (String.IsNullOrEmpty(m_ExchangeSnapAdmin))
                 {
                     m_rc.RemovePSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out warning);
                 }
@@ -519,7 +519,7 @@ namespace MonadTasks
             }
             if (bValidateOnly)
             {
-                Params = Params + " -ValidateOnly$true ";
+                Params = Params + " -ValidateOnly:$true ";
 
             }
             trc.Trace(4, 2, Params);
@@ -565,7 +565,7 @@ namespace MonadTasks
                 {
                     m_ErrorCode = 1;
                     trc.Trace(2, 2, "execute command {0} timeout", m_commonCmd);
-                    mountThread.Abort();
+                    m_ri.Stop();
                 }
 
             }
@@ -595,7 +595,7 @@ namespace MonadTasks
                 {
                     m_ErrorCode = 1;
                     trc.Trace(2, 2, "execute command {0} timeout", m_commonCmd);
-                    mountThread.Abort();
+                    m_ri.Stop();
                 }
             }
             trc.Trace(5, 4098, funName);
@@ -838,7 +838,7 @@ namespace MonadTasks
         {
             if (m_RestoreMailboxThread != null)
             {
-                m_RestoreMailboxThread.Abort();
+                m_riRBL.Stop();
             }
         }
         private void AsyncInvokeRoutine()
@@ -1497,13 +1497,13 @@ namespace MonadTasks
                                 DBStatus.LastFullBackupTime = dt.ToFileTime();
                             }
                         }
-                        if (result.Members["lastincrmentalbackup"] != null && result.Members["lastincrmentalbackup"].Value != null)
+                        if (result.Members["lastincrementalbackup"] != null && result.Members["lastincrementalbackup"].Value != null)
                         {
-                            trc.Trace(4, 2, "lastincrmentalbackup:{0}", result.Members["lastincrmentalbackup"].Value.ToString());
-                            if (result.Members["lastincrmentalbackup"].Value.ToString() != "")
+                            trc.Trace(4, 2, "lastincrmentalbackup:{0}", result.Members["lastincrementalbackup"].Value.ToString());
+                            if (result.Members["lastincrementalbackup"].Value.ToString() != "")
                             {
 
-                                DateTime dtLastincre = Convert.ToDateTime(result.Members["lastincrmentalbackup"].Value.ToString());
+                                DateTime dtLastincre = Convert.ToDateTime(result.Members["lastincrementalbackup"].Value.ToString());
                                 DBStatus.LastIncrBackupTime = dtLastincre.ToFileTime();
                             }
                         }
@@ -1706,6 +1706,10 @@ namespace MonadTasks
 
         private string GetAgentDirectory()
         {
+            if (!OperatingSystem.IsWindows())
+            {
+                return System.IO.Path.GetDirectoryName(typeof(MWInvoke).Assembly.Location) + System.IO.Path.DirectorySeparatorChar;
+            }
             RegistryKey buagentKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\EvbeRex\\CA PellaRa Backup\\ExchangeDBAgent\\Parameters");
             if (buagentKey == null)
             {
