@@ -1,7 +1,7 @@
 // The agent's part, and no more: an ITrace that prints what it receives, MWInvoke and ExchangeAutoDiscovery
 // created and handed the trace object, then the calls given on the command line, in order, in one process.
 // Usage: ExampleHost Method [arg ...] [/ Method [arg ...]] ...   (a string[] argument is comma-separated;
-// arguments left off are passed as their type's default)
+// arguments left off, and those given for out parameters (write -), are passed as their type's default)
 using System.Reflection;
 using EXCHTRACELib;
 using MonadTasks;
@@ -28,7 +28,7 @@ foreach (List<string> call in calls.Where(c => c.Count > 0))
     for (int i = 0; i < parameters.Length; i++)
     {
         Type type = parameters[i].ParameterType.IsByRef ? parameters[i].ParameterType.GetElementType() : parameters[i].ParameterType;
-        string text = i + 1 < call.Count ? call[i + 1] : null;
+        string text = i + 1 < call.Count && !parameters[i].IsOut ? call[i + 1] : null;
         values[i] = text == null ? (type.IsValueType ? Activator.CreateInstance(type) : null)
             : type == typeof(string[]) ? text.Split(',')
             : type == typeof(string) ? text
