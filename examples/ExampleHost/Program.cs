@@ -2,9 +2,16 @@
 // created and handed the trace object, then the calls given on the command line, in order, in one process.
 // Usage: ExampleHost Method [arg ...] [/ Method [arg ...]] ...   (a string[] argument is comma-separated;
 // arguments left off, and those given for out parameters (write -), are passed as their type's default)
+// ExampleHost --edb [domain user password] plays the agent of the EDB utility module instead (EdbUtility.cs).
 using System.Reflection;
 using EXCHTRACELib;
 using MonadTasks;
+
+if (args.Length > 0 && args[0] == "--edb")
+{
+    EdbUtility.Run(args[1..]);
+    return;
+}
 
 MWInvoke invoke = new MWInvoke();
 ExchangeAutoDiscovery discovery = new ExchangeAutoDiscovery();

@@ -35,6 +35,21 @@ internal partial class Module1
         AppDomainActive = true;
     }
 
+    // the module's static constructor (LanguageSupport::Initialize): the start-up bookkeeping on the module's first use
+    static unsafe Module1()
+    {
+        LanguageSupport languageSupport;
+        CreateGcHandleSlot(&languageSupport);
+        try
+        {
+            InitializeNativeModule(&languageSupport);
+        }
+        finally
+        {
+            FreeGcHandleSlot(&languageSupport);
+        }
+    }
+
     // LanguageSupport::_Initialize: each step names itself in the slot's message before it runs
     internal static unsafe void InitializeDomain(LanguageSupport* s)
     {

@@ -24,21 +24,27 @@ public unsafe class Module1Tests
         more?.Invoke(org);
     });
 
-    // a native wrapper joined to a PowerShellWrapper as InitializeCEDBUtility joins them, in managed memory
+    // the EDB utility as the agent gets it: ConstructCEDBUtility, its native wrapper reaching a PowerShellWrapper
     private sealed class Bridge : IDisposable
     {
-        public readonly PowerShellNativeWrapper* P = (PowerShellNativeWrapper*)Marshal.AllocHGlobal(sizeof(PowerShellNativeWrapper));
+        private IEDBUtility* m_utility;
+        public readonly PowerShellNativeWrapper* P;
 
         public Bridge()
         {
-            Module1.InitPowerShellSlot((PowerShellHandleSlot*)P);
-            Module1.SetPowerShellWrapper((PowerShellHandleSlot*)P, new PowerShellWrapper());
+            fixed (IEDBUtility** pp = &m_utility)
+            {
+                Assert.True(Module1.ConstructCEDBUtility(pp, null, null, null));
+            }
+            P = ((CEDBUtility*)m_utility)->m_pPowerShell;
         }
 
         public void Dispose()
         {
-            Module1.DestroyPowerShellNative(P);
-            Marshal.FreeHGlobal((IntPtr)P);
+            fixed (IEDBUtility** pp = &m_utility)
+            {
+                Module1.DestructCEDBUtility(pp);
+            }
         }
     }
 

@@ -1,0 +1,110 @@
+using Native;
+using Xunit;
+
+namespace Backend.Tests;
+
+// Module1's jobs that reach Windows and MSVC functions, run here on the native stand-in.
+public unsafe class NativeStandInTests
+{
+    private static bool s_exitCalled;
+
+    private static void OnExit() => s_exitCalled = true;
+
+    [Fact]
+    public void ConstructWithCredentialsReachesTheWrapperAndDestructClearsThePointer()
+    {
+        using StandInOrg org = new();
+        IEDBUtility* utility = null;
+        fixed (char* domain = "CONTOSO", user = "backupop", password = "p@ss'word")
+        {
+            Assert.True(Module1.ConstructCEDBUtility(&utility, domain, user, password));
+        }
+        PowerShellNativeWrapper* native = ((CEDBUtility*)utility)->m_pPowerShell;
+        Assert.NotNull(Module1.GetPowerShellWrapper((PowerShellHandleSlot*)native));
+        // the remote session cannot be opened here, so the Exchange command is not there to answer
+        Assert.Equal(0u, Module1.WrapperGetEDBCount(native));
+
+        Assert.True(Module1.DestructCEDBUtility(&utility));
+        Assert.True(utility == null);
+    }
+
+    [Fact]
+    public void ModuleExitListsAreEncodedAndWalkedOnUnloadUnderTheLock()
+    {
+        Assert.Equal(1, Module1.UnloadEnabled);
+        Assert.True(Module1.TryEnterLock());
+        Assert.True(Module1.TryExitLock());
+
+        delegate*<void>* begin = (delegate*<void>*)Module1.DecodePointer(Module1.OnExitBegin);
+        Assert.True(begin != null && Module1.OnExitBegin != begin);
+        Assert.Equal(32uL, Module1.ExitListSize);
+        *begin = (delegate*<void>)Module1.EncodePointer((void*)(delegate*<void>)&OnExit);
+        Module1.OnExitEnd = (delegate*<void>*)Module1.EncodePointer(begin + 1);
+
+        Module1.OnDomainUnload(null, EventArgs.Empty);
+
+        Assert.True(s_exitCalled);
+        Assert.True(Module1.OnExitBegin == Module1._encoded_null());
+        Assert.True(Module1.__onexitbegin_app_domain == Module1._encoded_null());
+        Assert.False(Module1.NativeInitialized);
+    }
+
+    [Fact]
+    public void BstrVariantAndWideStringHelpers()
+    {
+        _bstr_t a = Bstr("Mailbox "), b = Bstr("Database");
+        Module1.AssignBstr(&a, &b);
+        _bstr_t.Data_t* joined = *(_bstr_t.Data_t**)&a;
+        Assert.Equal("Mailbox Database", new string(joined->m_wstr));
+        Assert.Equal(16u, Module1.BstrLength(joined));
+
+        long* variant = stackalloc long[3] { 8, (long)joined->m_wstr, 0 };
+        long* copy = stackalloc long[3];
+        Module1.CopyVariant((_variant_t*)copy, (_variant_t*)variant);
+        Assert.Equal(8, (short)copy[0]);
+        Assert.True(copy[1] != variant[1]);
+        Assert.Equal("Mailbox Database", new string((char*)copy[1]));
+        Module1.SysFreeString((char*)copy[1]);
+
+        Module1.ClearBstr(&a);
+        Module1.FreeBstr(&b);
+        Assert.Equal(0L, *(long*)&a);
+        Assert.Equal(0L, *(long*)&b);
+
+        WideString s = Wide("Storage"), t = Wide(" Group"), u = Wide("First ");
+        Module1.AppendWideString(&s, &t);
+        Module1.InsertWideString(&s, 0uL, &u);
+        Assert.Equal("First Storage Group", new string(s._Ptr, 0, (int)s._Mysize));
+        Module1.AssignWideString(&t, &s);
+        Assert.Equal("First Storage Group", new string(t._Ptr, 0, (int)t._Mysize));
+    }
+
+    private static _bstr_t Bstr(string text)
+    {
+        _bstr_t.Data_t* data = (_bstr_t.Data_t*)Module1.@new(24uL);
+        fixed (char* p = text)
+        {
+            data->m_wstr = Module1.SysAllocString(p);
+        }
+        data->m_str = null;
+        data->m_RefCount = 1u;
+        _bstr_t b;
+        *(_bstr_t.Data_t**)&b = data;
+        return b;
+    }
+
+    private static WideString Wide(string text)
+    {
+        WideString s = default;
+        s._Myres = 7uL;
+        fixed (char* p = text)
+        {
+            WideString source = default;
+            source._Ptr = p;
+            source._Mysize = (ulong)text.Length;
+            source._Myres = (ulong)text.Length | 8uL;
+            Module1.AssignWideString(&s, &source);
+        }
+        return s;
+    }
+}
