@@ -121,6 +121,31 @@ function Find-Object($List, [string]$Identity)
     return $item
 }
 
+# the whole list, or the object of it the identity names
+function Select-Identity($List, [string]$Identity)
+{
+    if ($Identity)
+    {
+        Find-Object $List $Identity
+    }
+    else
+    {
+        $List
+    }
+}
+
+# the mailboxes of the list that the identity names and that are in the database named, when each is given
+function Select-MailboxIn($Org, $List, [string]$Identity, [string]$Database)
+{
+    $list = @(Select-Identity $List $Identity)
+    if ($Database)
+    {
+        $db = Find-Database $Org $Database 'mailbox'
+        $list = @($list | Where-Object { $db -and $_.Database -eq $db.Identity })
+    }
+    $list | Where-Object { $_ }
+}
+
 # appends to a list of the organisation, created empty when the file has none yet
 function Add-OrgItem($Org, [string]$Name, $Item)
 {
@@ -146,15 +171,7 @@ function Test-ServerRole($Server, [string]$Role)
 function Get-ExchangeServer
 {
     param([Parameter(Position = 0)][string]$Identity)
-    $org = Read-Org
-    if ($Identity)
-    {
-        Find-Object $org.Servers $Identity
-    }
-    else
-    {
-        $org.Servers
-    }
+    Select-Identity (Read-Org).Servers $Identity
 }
 
 function Get-ClientAccessServer
@@ -303,17 +320,8 @@ function Get-Mailbox
 {
     param([Parameter(Position = 0)][string]$Identity, [string]$Database, [string]$RecipientTypeDetails, [switch]$PublicFolder)
     $org = Read-Org
-    $list = @($org.Mailboxes | Where-Object { [bool]$_.Public -eq [bool]$PublicFolder })
-    if ($Identity)
-    {
-        $list = @(Find-Object $list $Identity)
-    }
-    if ($Database)
-    {
-        $db = Find-Database $org $Database 'mailbox'
-        $list = @($list | Where-Object { $db -and $_.Database -eq $db.Identity })
-    }
-    $list = @($list | Where-Object { $_ } | ForEach-Object { Select-Mailbox $_ })
+    $list = @(Select-MailboxIn $org @($org.Mailboxes | Where-Object { [bool]$_.Public -eq [bool]$PublicFolder }) $Identity $Database |
+        ForEach-Object { Select-Mailbox $_ })
     if ($RecipientTypeDetails)
     {
         $list = @($list | Where-Object { $_.RecipientTypeDetails -eq $RecipientTypeDetails })
@@ -326,16 +334,7 @@ function Get-MailboxStatistics
 {
     param([Parameter(Position = 0)][string]$Identity, [string]$Database, [string]$Server)
     $org = Read-Org
-    $list = @($org.Mailboxes)
-    if ($Identity)
-    {
-        $list = @(Find-Object $list $Identity)
-    }
-    if ($Database)
-    {
-        $db = Find-Database $org $Database 'mailbox'
-        $list = @($list | Where-Object { $db -and $_.Database -eq $db.Identity })
-    }
+    $list = @(Select-MailboxIn $org $org.Mailboxes $Identity $Database)
     if ($Server)
     {
         $list = @($list | Where-Object { $_.ServerName -eq $Server })
@@ -347,23 +346,13 @@ function Get-MailboxStatistics
 function Get-PublicFolder
 {
     param([Parameter(Position = 0)][string]$Identity)
-    $list = (Read-Org).PublicFolders
-    if ($Identity)
-    {
-        $list = Find-Object $list $Identity
-    }
-    $list
+    Select-Identity (Read-Org).PublicFolders $Identity
 }
 
 function Get-User
 {
     param([Parameter(Position = 0)][string]$Identity)
-    $list = (Read-Org).Users
-    if ($Identity)
-    {
-        $list = Find-Object $list $Identity
-    }
-    $list
+    Select-Identity (Read-Org).Users $Identity
 }
 
 # a logon to the mailbox; the first one creates the mailbox in the store
