@@ -77,6 +77,9 @@ public unsafe class Module1Tests
         Put(one.wszEDBDN, @"EX01\Second Storage Group\Archive Database");
         Assert.Equal(0u, Module1.WrapperGetEDBInfo(b.P, &one));
         Assert.Equal((@"C:\Exchange\SG2\Archive Database.edb", Me, 1000L), (Str(one.wszEDBFilePath), Str(one.wszServerName), one.llEDBSize));
+        Put(one.wszEDBDN, @"EX01\Second Storage Group\Public Folder Database");
+        Assert.Equal(0u, Module1.WrapperGetEDBInfo(b.P, &one));
+        Assert.Equal((1, @"C:\Exchange\SG2\Public Folder Database.edb"), (one.bPublic, Str(one.wszEDBFilePath)));
         Put(one.wszEDBDN, "No Such Database");
         Assert.Equal(3u, Module1.WrapperGetEDBInfo(b.P, &one));
 

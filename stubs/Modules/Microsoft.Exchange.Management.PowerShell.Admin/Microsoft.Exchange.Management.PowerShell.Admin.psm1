@@ -47,7 +47,7 @@ function Get-MailboxDatabase
     $list = @($org.Databases | Where-Object { -not $_.Public })
     if ($Identity)
     {
-        $list = @(Find-Database $org $Identity 'mailbox')
+        $list = @(Find-Database @{ Databases = $list } $Identity 'mailbox')
     }
     if ($Server)
     {
@@ -63,7 +63,7 @@ function Get-PublicFolderDatabase
     $list = @($org.Databases | Where-Object { $_.Public })
     if ($Identity)
     {
-        $list = @(Find-Database $org $Identity 'public folder')
+        $list = @(Find-Database @{ Databases = $list } $Identity 'public folder')
     }
     if ($Server)
     {
