@@ -1,10 +1,11 @@
 /*
  * Stand-in for the Windows and MSVC runtime functions that Module1's jobs reach
- * (ole32, OLEAUT32, KERNEL32, MSVCR100): the host OS's functions are not rebuilt, only these few,
+ * (ole32, OLEAUT32, KERNEL32, MSVCR100), and for FileTimeToPackedTime of SelvenoUtil.dll, the maker's
+ * utility library: the host OS's functions are not rebuilt, only these few,
  * under the names Module1's imports use, so the module's own code runs on an OS without them.
- * COM initialisation answers success; new/delete, memory copies, pointer encoding, rand/srand/_time64, _cexit
- * and BSTR/VARIANT basics do the real work. Built only off Windows; Module1's imports resolve here
- * through NativeStandIn.cs.
+ * COM initialisation answers success; new/delete, memory copies, pointer encoding, rand/srand/_time64, _cexit,
+ * _localtime64, the wide-character functions at MSVC's 2-byte wchar_t and BSTR/VARIANT basics do the real
+ * work. Built only off Windows; Module1's imports resolve here through NativeStandIn.cs.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -99,6 +100,163 @@ int64_t _time64(int64_t *t)
     if (t != NULL)
         *t = now;
     return now;
+}
+
+/* MSVC's struct tm: nine ints */
+typedef struct
+{
+    int32_t tm_sec, tm_min, tm_hour, tm_mday, tm_mon, tm_year, tm_wday, tm_yday, tm_isdst;
+} MSVC_TM;
+
+static MSVC_TM s_tm;
+
+MSVC_TM *_localtime64(const int64_t *t)
+{
+    struct tm local;
+    time_t value;
+    if (t == NULL || *t < 0)
+        return NULL;
+    value = (time_t)*t;
+    if (localtime_r(&value, &local) == NULL)
+        return NULL;
+    s_tm.tm_sec = local.tm_sec;
+    s_tm.tm_min = local.tm_min;
+    s_tm.tm_hour = local.tm_hour;
+    s_tm.tm_mday = local.tm_mday;
+    s_tm.tm_mon = local.tm_mon;
+    s_tm.tm_year = local.tm_year;
+    s_tm.tm_wday = local.tm_wday;
+    s_tm.tm_yday = local.tm_yday;
+    s_tm.tm_isdst = local.tm_isdst;
+    return &s_tm;
+}
+
+/* SelvenoUtil.dll: the MS-DOS packed date (high 16 bits) and time (low 16 bits) of a FILETIME as given */
+typedef struct
+{
+    uint32_t dwLowDateTime;
+    uint32_t dwHighDateTime;
+} FILETIME;
+
+uint32_t FileTimeToPackedTime(const FILETIME *ft)
+{
+    uint64_t ticks = ((uint64_t)ft->dwHighDateTime << 32) | ft->dwLowDateTime;
+    time_t seconds = (time_t)(ticks / 10000000u) - 11644473600LL; /* from 1601 to 1970 */
+    struct tm utc;
+    if (gmtime_r(&seconds, &utc) == NULL || utc.tm_year < 80 || utc.tm_year > 207)
+        return 0;
+    return ((uint32_t)(((utc.tm_year - 80) << 9) | ((utc.tm_mon + 1) << 5) | utc.tm_mday) << 16)
+        | (uint32_t)((utc.tm_hour << 11) | (utc.tm_min << 5) | (utc.tm_sec / 2));
+}
+
+/* wide-character functions over MSVC's 2-byte wchar_t (the C library's work on 4 bytes here) */
+WCHAR *wcschr(const WCHAR *str, WCHAR c)
+{
+    for (;; str++)
+    {
+        if (*str == c)
+            return (WCHAR *)str;
+        if (*str == 0)
+            return NULL;
+    }
+}
+
+WCHAR *wcsrchr(const WCHAR *str, WCHAR c)
+{
+    const WCHAR *found = NULL;
+    for (;; str++)
+    {
+        if (*str == c)
+            found = str;
+        if (*str == 0)
+            return (WCHAR *)found;
+    }
+}
+
+WCHAR *wcspbrk(const WCHAR *str, const WCHAR *control)
+{
+    const WCHAR *c;
+    for (; *str != 0; str++)
+    {
+        for (c = control; *c != 0; c++)
+        {
+            if (*c == *str)
+                return (WCHAR *)str;
+        }
+    }
+    return NULL;
+}
+
+WCHAR *wcsstr(const WCHAR *str, const WCHAR *sub)
+{
+    size_t i;
+    for (;; str++)
+    {
+        for (i = 0; sub[i] != 0 && str[i] == sub[i]; i++)
+        {
+        }
+        if (sub[i] == 0)
+            return (WCHAR *)str;
+        if (*str == 0)
+            return NULL;
+    }
+}
+
+int wcscat_s(WCHAR *dest, size_t size, const WCHAR *src)
+{
+    size_t end = 0, i = 0;
+    if (dest == NULL || size == 0)
+        return 22; /* EINVAL */
+    while (end < size && dest[end] != 0)
+        end++;
+    if (src == NULL || end == size)
+    {
+        dest[0] = 0;
+        return 22;
+    }
+    do
+    {
+        if (end + i == size)
+        {
+            dest[0] = 0;
+            return 34; /* ERANGE */
+        }
+        dest[end + i] = src[i];
+    } while (src[i++] != 0);
+    return 0;
+}
+
+int _itow_s(int value, WCHAR *dest, size_t size, int radix)
+{
+    WCHAR digits[33];
+    size_t count = 0, i = 0;
+    uint32_t rest = (uint32_t)value;
+    int negative = radix == 10 && value < 0;
+    if (dest == NULL || size == 0)
+        return 22; /* EINVAL */
+    if (radix < 2 || radix > 36)
+    {
+        dest[0] = 0;
+        return 22;
+    }
+    if (negative)
+        rest = 0u - rest;
+    do
+    {
+        digits[count++] = (WCHAR)"0123456789abcdefghijklmnopqrstuvwxyz"[rest % (uint32_t)radix];
+        rest /= (uint32_t)radix;
+    } while (rest != 0);
+    if (count + negative >= size)
+    {
+        dest[0] = 0;
+        return 34; /* ERANGE */
+    }
+    if (negative)
+        dest[i++] = '-';
+    while (count > 0)
+        dest[i++] = digits[--count];
+    dest[i] = 0;
+    return 0;
 }
 
 /* BSTR: a 4-byte length prefix in bytes, the characters, a terminating null */

@@ -1,4 +1,5 @@
 using Native;
+using NativeArrays;
 using Xunit;
 
 namespace Backend.Tests;
@@ -77,6 +78,21 @@ public unsafe class NativeStandInTests
         Assert.Equal("First Storage Group", new string(s._Ptr, 0, (int)s._Mysize));
         Module1.AssignWideString(&t, &s);
         Assert.Equal("First Storage Group", new string(t._Ptr, 0, (int)t._Mysize));
+
+        // the CRT's wide-character functions at MSVC's 2-byte wchar_t
+        fixed (char* dn = @"First Storage Group\Mailbox Database", slashes = @"\/", mailbox = "Mailbox", group = " Group")
+        {
+            Assert.Equal((6L, 33L, 19L, 20L), (Module1.wcschr(dn, 'S') - dn, Module1.wcsrchr(dn, 'a') - dn, Module1.wcspbrk(dn, slashes) - dn, Module1.wcsstr(dn, mailbox) - dn));
+            WideCharBuffer12 number;
+            Assert.Equal(0, Module1.FormatInt12(-1234567890, &number, 10));
+            Assert.Equal("-1234567890", new string((char*)&number));
+            WideCharBuffer2048 path = default;
+            "Mailbox".CopyTo(new Span<char>(&path, 2048));
+            Assert.Equal(0, Module1.AppendWide2048(&path, group));
+            Assert.Equal("Mailbox Group", new string((char*)&path));
+        }
+        long fileTime = new DateTime(2026, 12, 11, 6, 53, 10, DateTimeKind.Utc).ToFileTimeUtc();
+        Assert.Equal(0x5D8B36A5u, Module1.FileTimeToPacked(null, (_FILETIME*)&fileTime));
     }
 
     private static _bstr_t Bstr(string text)
