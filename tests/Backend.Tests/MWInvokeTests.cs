@@ -109,14 +109,15 @@ public class MWInvokeTests
         {
             for (int i = 0; i < 2500; i++)
             {
+                // User 0's size is not known: printed "B"
                 o["Mailboxes"].AsArray().Add(new JsonObject { ["DisplayName"] = "User " + i, ["Alias"] = "user" + i, ["MailboxGuid"] = new Guid(i, 0, 0, new byte[8]).ToString(),
-                    ["Database"] = ArchiveDb, ["ServerName"] = "EX01", ["TotalItemSize"] = 1024L * i, ["Public"] = false });
+                    ["Database"] = ArchiveDb, ["ServerName"] = "EX01", ["TotalItemSize"] = i == 0 ? null : 1024L * i, ["Public"] = false });
             }
         });
         MWInvoke invoke = Start(new RecordingTrace());
 
         Assert.Equal(30, invoke.GetMailboxTable(ArchiveDb, out MonadTasks.CMMailboxList page, 0));
-        Assert.Equal(1000, page.imbItemCount);
+        Assert.Equal((1000, 0L), (page.imbItemCount, page.cmmbItem[0].ExtendedSize));
         Assert.Equal(("User 999", new Guid(999, 0, 0, new byte[8]).ToString(), 1024L * 999), (page.cmmbItem[999].sDisplayName, page.cmmbItem[999].sGuid, page.cmmbItem[999].ExtendedSize));
         Assert.Equal(30, invoke.GetMailboxTable("", out page, 0));
         Assert.Equal((1000, "User 1000"), (page.imbItemCount, page.cmmbItem[0].sDisplayName));

@@ -17,16 +17,15 @@ namespace MonadTasks
             string b = s.ToLower();
       
             // get the user index infomation
-            string infomration = "";
             for (int i = 0; i < b.Length; i++)
             {
                 if ((charToInt(b[i]) >= nRidx) || charToInt(b[i]) < 0)
                 {
                     break;
                 }
-                infomration += b[i].ToString();
+                val = checked(val * nRidx + charToInt(b[i]));
             }
-            return val = Convert.ToInt64(infomration);
+            return val;
         }
 
         private static int charToInt(char c)
