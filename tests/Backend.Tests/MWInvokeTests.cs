@@ -79,14 +79,14 @@ public class MWInvokeTests
             PasswordFileTrace trace = new() { Folder = folder };
             MWInvoke withUser = new();
             withUser.SetTraceObject(trace);
-            Assert.Equal(56, withUser.Init2("CONTOSO", "backupop", "Secret1"));
-            Assert.Equal([(UnixFileMode.UserRead | UnixFileMode.UserWrite, "Secret1")], trace.Files);
+            Assert.Equal(56, withUser.Init2("CONTOSO", "backupop", "Se'c\"r$e`t1"));
+            Assert.Equal([(UnixFileMode.UserRead | UnixFileMode.UserWrite, "Se'c\"r$e`t1")], trace.Files);
             Assert.Empty(Directory.GetFiles(folder));
             Assert.Contains(trace.Lines, l => l.StartsWith("[MONADTASKS]Failed to initialize Remote Powershell: the 1 time, Exception:") && l.Contains("WSMan"));
             Assert.Contains("[MONADTASKS]Failed to initialize Remote Powershell.", trace.Lines);
             // the credential built for the session from ASBU.gpott's SecureString
             RunspaceInvoke ri = (RunspaceInvoke)typeof(MWInvoke).GetField("m_ri", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(withUser);
-            Assert.Equal("CONTOSO\\backupop Secret1", ri.Invoke("$cred.UserName + ' ' + $cred.GetNetworkCredential().Password")[0].ToString());
+            Assert.Equal("CONTOSO\\backupop Se'c\"r$e`t1", ri.Invoke("$cred.UserName + ' ' + $cred.GetNetworkCredential().Password")[0].ToString());
 
             trace.Files.Clear();
             MWInvoke kerberos = new();

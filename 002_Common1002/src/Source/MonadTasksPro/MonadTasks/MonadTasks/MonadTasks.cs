@@ -187,7 +187,7 @@ namespace MonadTasks
                     string ott = GenerateOneTimeToken();
                     PSCommandFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), ott);
                     string PSStatement=""; 
-                    iRetVal = Password2PSCmd(wrapPass.ToString(), PSCommandFile, ott, out PSStatement);
+                    iRetVal = Password2PSCmd(UserPass, PSCommandFile, ott, out PSStatement);
                     if (iRetVal != 0)
                     {
                         trc.Trace(1, 2, "Failed to build a PS command in Init2");
