@@ -131,6 +131,7 @@ namespace MonadTasks
             catch (RuntimeException exp)
             {
                 iRetVal = 56;
+                m_bInit = false;
                 trc.Trace(1, 2, exp.Message);
             }
             trc.Trace(5, 4098, strFunction);
