@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Management.Automation.Runspaces;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -164,8 +165,12 @@ public class MWInvokeTests
         Assert.Equal(0, invoke.CreateRSGDB("RDB", MailboxDb, "EX01\\RSG", null, 0));
 
         invoke.SetFolderFilters(false, ["Deleted Items"]);
+        // a day-first culture: the dates still reach PowerShell as it reads them
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("en-GB");
         invoke.SetMessageFiltersEx(["Budget", "Q4's plan"], ["invoice"], ["report.xlsx"], ["contract"], 1033,
             new DateTime(2026, 12, 1).ToFileTime(), new DateTime(2026, 12, 8, 18, 30, 0).ToFileTime());
+        CultureInfo.CurrentCulture = culture;
         invoke.SetBasicInfo("gc01.contoso.local", "Recovered", "/tmp/restore.log", 10, 4, true);
         Assert.Equal(0, invoke.RestoreMailbox(AliceGuid, "EX01\\RSG\\RDB", 0));
 

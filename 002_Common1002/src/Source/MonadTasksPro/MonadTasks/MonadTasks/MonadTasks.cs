@@ -374,8 +374,8 @@ namespace MonadTasks
 
             DateTime dtStartTime = DateTime.FromFileTime(llStartTime);
             DateTime dtEndTime = DateTime.FromFileTime(llEndTime);
-            Params += " -StartDate '" + dtStartTime.ToString() + "' ";
-            Params += " -EndDate '" + dtEndTime.ToString() + "' ";
+            Params += " -StartDate '" + dtStartTime.ToString(System.Globalization.CultureInfo.InvariantCulture) + "' ";
+            Params += " -EndDate '" + dtEndTime.ToString(System.Globalization.CultureInfo.InvariantCulture) + "' ";
             
             if (SubjectKeywordsArray != null && SubjectKeywordsArray.Length != 0)
             {
