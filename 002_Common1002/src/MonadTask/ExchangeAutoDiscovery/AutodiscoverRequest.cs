@@ -32,7 +32,8 @@ namespace MonadTasks
         }
 
         /// <summary>
-        /// tries the standard Autodiscover URLs of the mailbox's domain in order; returns the first answer
+        /// tries the standard Autodiscover URLs of the mailbox's domain in order; returns the first answer.
+        /// The plain HTTP URL only tells where to go: it is asked without credentials, and only a redirect to HTTPS is followed
         /// </summary>
         public Dictionary<string, string> DoAutodiscover()
         {
@@ -49,7 +50,7 @@ namespace MonadTasks
 
             foreach (string url in urls)
             {
-                settings = TryAutodiscoverUrl(url);
+                settings = url.StartsWith("https://") ? TryAutodiscoverUrl(url) : TryRedirectUrl(url);
                 if (settings.Count != 0)
                 {
                     break;
@@ -98,6 +99,35 @@ namespace MonadTasks
 
         ExitTryAutodiscoverUrl:
             Trace(5, 4098, funName);
+            return settings;
+        }
+
+        /// <summary>
+        /// an unauthenticated GET of the URL; the answer of the HTTPS URL it redirects to, else an empty dictionary
+        /// </summary>
+        private Dictionary<string, string> TryRedirectUrl(string url)
+        {
+            Dictionary<string, string> settings = new Dictionary<string, string>();
+            try
+            {
+                HttpClientHandler handler = new HttpClientHandler();
+                handler.AllowAutoRedirect = false;
+                using (HttpClient client = new HttpClient(handler))
+                {
+                    client.Timeout = TimeSpan.FromSeconds(30);
+                    HttpResponseMessage response = client.GetAsync(url).GetAwaiter().GetResult();
+                    Uri location = response.Headers.Location;
+                    Trace(4, 2, "Autodiscover {0} answered {1} {2}", url, (int)response.StatusCode, location);
+                    if (location != null && location.IsAbsoluteUri && location.Scheme == Uri.UriSchemeHttps)
+                    {
+                        settings = TryAutodiscoverUrl(location.AbsoluteUri);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Trace(1, 2, "Autodiscover {0} failed: {1}", url, e.Message);
+            }
             return settings;
         }
 
