@@ -19,7 +19,7 @@ namespace System.DirectoryServices.AccountManagement
         SamAccountName = 0,
     }
 
-    public class PrincipalContext
+    public class PrincipalContext : IDisposable
     {
         public PrincipalContext(ContextType contextType, string name, string userName, string password)
         {
@@ -27,9 +27,14 @@ namespace System.DirectoryServices.AccountManagement
         }
 
         internal JsonArray Users { get; }
+
+        // the file was read whole: no directory connection is left to close
+        public void Dispose()
+        {
+        }
     }
 
-    public class UserPrincipal
+    public class UserPrincipal : IDisposable
     {
         public string EmailAddress { get; private set; }
 
@@ -43,6 +48,10 @@ namespace System.DirectoryServices.AccountManagement
                 }
             }
             return null;
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

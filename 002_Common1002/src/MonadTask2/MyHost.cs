@@ -72,7 +72,7 @@ namespace MonadTasks
 
         public override CultureInfo CurrentUICulture
         {
-            get { return System.Globalization.CultureInfo.CurrentCulture; }
+            get { return System.Globalization.CultureInfo.CurrentUICulture; }
         }
 
         public override Guid InstanceId

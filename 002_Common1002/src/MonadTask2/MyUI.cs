@@ -136,7 +136,7 @@ namespace MonadTasks
 
         public override void WriteErrorLine(string message)
         {
-
+            trc.Trace(1, 2, message);
         }
 
         public override void WriteLine(string value)

@@ -283,8 +283,8 @@ namespace MonadTasks
         /// <returns></returns>
         public string GetEmailFromUserName()
         {
-            PrincipalContext pqryCtx = new PrincipalContext(ContextType.Domain, m_DomainName, m_UserName, m_Password);
-            UserPrincipal foundUsers = UserPrincipal.FindByIdentity(pqryCtx, IdentityType.SamAccountName, m_UserName);
+            using PrincipalContext pqryCtx = new PrincipalContext(ContextType.Domain, m_DomainName, m_UserName, m_Password);
+            using UserPrincipal foundUsers = UserPrincipal.FindByIdentity(pqryCtx, IdentityType.SamAccountName, m_UserName);
             if (foundUsers != null)
             {
                 return foundUsers.EmailAddress;

@@ -220,6 +220,7 @@ namespace MonadTasks
                         catch (Exception e)
                         {
                             Logmsg = String.Format("Failed to set  ExecutionPolicy  for Powershell {0}", e.Message);
+                            trc.Trace(1, 2, Logmsg);
                         }
 
                         m_ri.Invoke(CommandToAdd, null, out results);
@@ -267,6 +268,7 @@ namespace MonadTasks
                 catch (Exception e)
                 {
                     Logmsg = String.Format("Failed to set  scope policy  for Powershell {0}", e.Message);
+                    trc.Trace(1, 2, Logmsg);
                 }
             }
             catch (RuntimeException exp)
