@@ -32,7 +32,8 @@ internal unsafe class PowerShellWrapper : IDisposable
         m_ri = new RunspaceInvoke(m_rspc);
     }
 
-    // the remote Exchange session of this server, opened with the credentials given
+    // the remote Exchange session of this server, opened with the credentials given; when it cannot be opened or
+    // imported, the runspace is released and the failure thrown to the caller
     public PowerShellWrapper(string DomainName, string UserName, string UserPass)
     {
         SecureString password = new SecureString();
@@ -52,6 +53,8 @@ internal unsafe class PowerShellWrapper : IDisposable
         }
         catch (RuntimeException)
         {
+            Dispose();
+            throw;
         }
     }
 

@@ -13,7 +13,15 @@ static unsafe class EdbUtility
         bool constructed;
         fixed (char* domain = args.Length == 3 ? args[0] : null, user = args.Length == 3 ? args[1] : null, password = args.Length == 3 ? args[2] : null)
         {
-            constructed = Module1.ConstructCEDBUtility(&utility, domain, user, password);
+            try
+            {
+                constructed = Module1.ConstructCEDBUtility(&utility, domain, user, password);
+            }
+            catch (System.Management.Automation.RuntimeException e)
+            {
+                Console.WriteLine($"ConstructCEDBUtility threw {e.GetType().Name}: {e.Message}");
+                return;
+            }
         }
         Console.WriteLine($"ConstructCEDBUtility returned {constructed}");
         PowerShellNativeWrapper* native = ((CEDBUtility*)utility)->m_pPowerShell;

@@ -12,19 +12,28 @@ public unsafe class NativeStandInTests
     private static void OnExit() => s_exitCalled = true;
 
     [Fact]
-    public void ConstructWithCredentialsReachesTheWrapperAndDestructClearsThePointer()
+    public void ConstructWithCredentialsReportsTheSessionFailureAndDestructClearsThePointer()
     {
         using StandInOrg org = new();
         IEDBUtility* utility = null;
+        System.Management.Automation.RuntimeException failure = null;
         fixed (char* domain = "CONTOSO", user = "backupop", password = "p@ss'word")
         {
-            Assert.True(Module1.ConstructCEDBUtility(&utility, domain, user, password));
+            try
+            {
+                Module1.ConstructCEDBUtility(&utility, domain, user, password);
+            }
+            catch (System.Management.Automation.RuntimeException e)
+            {
+                failure = e;
+            }
         }
-        PowerShellNativeWrapper* native = ((CEDBUtility*)utility)->m_pPowerShell;
-        Assert.NotNull(Module1.GetPowerShellWrapper((PowerShellHandleSlot*)native));
-        // the remote session cannot be opened here, so the Exchange command is not there to answer
-        Assert.Equal(0u, Module1.WrapperGetEDBCount(native));
+        // the remote session cannot be opened here: the agent gets that failure, and no utility
+        Assert.Contains("WSMan", failure.Message);
+        Assert.True(utility == null);
 
+        Assert.True(Module1.ConstructCEDBUtility(&utility, null, null, null));
+        Assert.NotNull(Module1.GetPowerShellWrapper((PowerShellHandleSlot*)((CEDBUtility*)utility)->m_pPowerShell));
         Assert.True(Module1.DestructCEDBUtility(&utility));
         Assert.True(utility == null);
     }
