@@ -175,16 +175,6 @@ namespace MonadTasks
                 }
                 else
                 {
-                    StringBuilder wrapPass = new StringBuilder(UserName.Length * 2);
-                    foreach (char c in UserPass.ToCharArray())
-                    {
-                        if (c == '"' || c == '\'' || c == '`' || c == '$')
-                        {
-                            wrapPass.Append('`');
-                        }
-                        wrapPass.Append(c);
-                    }
-
                     string ott = GenerateOneTimeToken();
                     PSCommandFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), ott);
                     string PSStatement=""; 
