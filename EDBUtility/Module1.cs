@@ -45,7 +45,7 @@ internal partial class Module1
     internal static int ReferenceCount;
 
     [FixedAddressValueType]
-    internal static unsafe void* HandleCookie;
+    internal static unsafe void* LockHandle;
 
     [DllImport("KERNEL32.dll", EntryPoint = "DecodePointer")]
     [SecurityCritical]
@@ -307,7 +307,7 @@ internal partial class Module1
 
     [DllImport("MSVCR100.dll", EntryPoint = "??_U@YAPEAX_K@Z", CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void* AllocateNative(ulong p0);
+    internal static extern unsafe void* NewArray(ulong p0);
 
     [DllImport("activeds.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
@@ -730,29 +730,29 @@ internal partial class Module1
         return s;
     }
 
-    internal static unsafe WideString* WideStringAt(SlotBlock32Alt* s, ulong _Pos)
+    internal static unsafe WideString* WideStringAt(WideStringVector* s, ulong _Pos)
     {
         return (WideString*)(*(long*)s + (long)(_Pos * 40uL));
     }
 
-    internal static unsafe IntVectorIterator* IntVectorBegin(SlotBlock32* s, IntVectorIterator* t)
+    internal static unsafe IntVectorIterator* IntVectorBegin(IntVector* s, IntVectorIterator* t)
     {
         *(long*)t = *(long*)s;
         return t;
     }
 
-    internal static unsafe int* IntAt(SlotBlock32* s, ulong _Pos)
+    internal static unsafe int* IntAt(IntVector* s, ulong _Pos)
     {
         return (int*)(*(long*)s + (long)(_Pos * 4uL));
     }
 
-    internal static unsafe WideStringVectorIterator* WideStringVectorBegin(SlotBlock32Alt* s, WideStringVectorIterator* t)
+    internal static unsafe WideStringVectorIterator* WideStringVectorBegin(WideStringVector* s, WideStringVectorIterator* t)
     {
         *(long*)t = *(long*)s;
         return t;
     }
 
-    internal static unsafe void DestroyWideStrings(SlotBlock32Alt* s, WideString* t, WideString* x)
+    internal static unsafe void DestroyWideStrings(WideStringVector* s, WideString* t, WideString* x)
     {
     }
 
@@ -771,7 +771,7 @@ internal partial class Module1
         return s;
     }
 
-    internal static unsafe void DestroyInts(SlotBlock32* s, int* t, int* x)
+    internal static unsafe void DestroyInts(IntVector* s, int* t, int* x)
     {
     }
 
@@ -800,7 +800,7 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe ulong WideStringVectorMaxSize(SlotBlock32Alt* s)
+    internal static unsafe ulong WideStringVectorMaxSize(WideStringVector* s)
     {
         return 461168601842738790uL;
     }
@@ -810,12 +810,12 @@ internal partial class Module1
         delete(_Ptr);
     }
 
-    internal static unsafe ulong IntVectorMaxSize(SlotBlock32* s)
+    internal static unsafe ulong IntVectorMaxSize(IntVector* s)
     {
         return 4611686018427387903uL;
     }
 
-    internal static unsafe void DestroyIntRange(SlotBlock32* s, int* _First, int* _Last)
+    internal static unsafe void DestroyIntRange(IntVector* s, int* _First, int* _Last)
     {
     }
 
@@ -1819,7 +1819,7 @@ internal partial class Module1
     }
 
     [SecurityCritical]
-    internal static unsafe void OnAppDomainInitFailed(LanguageSupport* s)
+    internal static unsafe void InitializeAppDomain(LanguageSupport* s)
     {
         SetSlotMessage((GcHandleSlot*)s, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         InitializeDefaultAppDomain();
@@ -1985,11 +1985,11 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe ValueType GetThreadLocalValue()
+    internal static unsafe ValueType GetLockHandle()
     {
-        if (HandleCookie != null)
+        if (LockHandle != null)
         {
-            IntPtr value = new IntPtr(HandleCookie);
+            IntPtr value = new IntPtr(LockHandle);
             return (ValueType)GCHandle.FromIntPtr(value);
         }
         return null;
@@ -1997,16 +1997,16 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe void SetThreadLocalValue(object value)
+    internal static unsafe void SetLockObject(object value)
     {
-        HandleCookie = null;
-        StoreHandleCookie(value);
+        LockHandle = null;
+        AllocLockHandle(value);
     }
 
     [DebuggerStepThrough]
     [SecuritySafeCritical]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool HasTlsValue()
+    internal static bool HasLockObject()
     {
         return GetLockObject() != null;
     }
@@ -2015,9 +2015,9 @@ internal partial class Module1
     [SecurityCritical]
     internal static void IncrementRefCount()
     {
-        if (!HasTlsValue())
+        if (!HasLockObject())
         {
-            SetThreadLocalValue(new object());
+            SetLockObject(new object());
             ReferenceCount = 0;
         }
         ReferenceCount++;
@@ -2054,7 +2054,7 @@ internal partial class Module1
     internal static bool TryEnterLock()
     {
         bool result = false;
-        if (HasTlsValue())
+        if (HasLockObject())
         {
             EnterLock();
             result = true;
@@ -2068,7 +2068,7 @@ internal partial class Module1
     internal static bool TryExitLock()
     {
         bool result = false;
-        if (HasTlsValue())
+        if (HasLockObject())
         {
             ExitLock();
             result = true;
@@ -2082,7 +2082,7 @@ internal partial class Module1
     internal static bool IncrementAndCheck()
     {
         IncrementRefCount();
-        return HasTlsValue();
+        return HasLockObject();
     }
 
     [DebuggerStepThrough]

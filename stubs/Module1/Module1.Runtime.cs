@@ -1,5 +1,5 @@
 // Stand-in for the parts of Module1 that the C++/CLI and MSVC runtimes compiled into the module
-// (msvcm's module start-up state and exit lists, the lock cookie, std::wstring of Visual C++ 2010,
+// (msvcm's module start-up state and exit lists, the at-exit lock object, std::wstring of Visual C++ 2010,
 // std::sort for int, comutil's _bstr_t::Data_t): small managed implementations written from their callers.
 using CrtImplementationDetails;
 using Native;
@@ -61,7 +61,7 @@ internal partial class Module1
             NativeInitializedFromCctor = true;
             __native_startup_state = __enative_startup_state.__initialized;
         }
-        OnAppDomainInitFailed(s);
+        InitializeAppDomain(s);
         _initatexit_m();
         RegisterUnloadEvents(s);
         UnloadEnabled = 1;
@@ -109,26 +109,26 @@ internal partial class Module1
         size = 0uL;
     }
 
-    internal static unsafe void StoreHandleCookie(object value)
+    internal static unsafe void AllocLockHandle(object value)
     {
-        HandleCookie = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
+        LockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
     }
 
     internal static unsafe object GetLockObject()
     {
-        if (HandleCookie == null)
+        if (LockHandle == null)
         {
             return null;
         }
-        return GCHandle.FromIntPtr(new IntPtr(HandleCookie)).Target;
+        return GCHandle.FromIntPtr(new IntPtr(LockHandle)).Target;
     }
 
     internal static unsafe void ReleaseLockObject()
     {
-        if (HandleCookie != null)
+        if (LockHandle != null)
         {
-            GCHandle.FromIntPtr(new IntPtr(HandleCookie)).Free();
-            HandleCookie = null;
+            GCHandle.FromIntPtr(new IntPtr(LockHandle)).Free();
+            LockHandle = null;
         }
     }
 

@@ -17,8 +17,8 @@ namespace Native
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct WideStringValue { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct WideStringVectorValue { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct IntVectorValue { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct SlotBlock32 { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct SlotBlock32Alt { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct IntVector { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct WideStringVector { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct PropValueVector { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct WideStringVectorIterator { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct WideStringVectorConstIterator { }
