@@ -20,7 +20,7 @@ internal partial class Module1
     private static unsafe CEDBUtility* InitializeCEDBUtility(CEDBUtility* s, PowerShellWrapper wrapper)
     {
         s->baseInterface.vfptr = null;
-        PowerShellNativeWrapper* ptr = (PowerShellNativeWrapper*)@new(8uL);
+        PowerShellNativeWrapper* ptr = (PowerShellNativeWrapper*)@new((ulong)sizeof(PowerShellNativeWrapper));
         InitPowerShellSlot((PowerShellHandleSlot*)ptr);
         SetPowerShellWrapper((PowerShellHandleSlot*)ptr, wrapper);
         s->m_pPowerShell = ptr;

@@ -488,13 +488,13 @@ internal partial class Module1
         {
             return -2147024362;
         }
-        *(int*)puResult = (int)num;
+        *puResult = num;
         return 0;
     }
 
     internal static unsafe int MultiplyUInt32Checked(uint uMultiplicand, uint uMultiplier, uint* puResult)
     {
-        ulong num = (ulong)uMultiplicand * (ulong)uMultiplier;
+        ulong num = (ulong)uMultiplicand * uMultiplier;
         if (num <= 4294967295uL)
         {
             *puResult = (uint)num;
@@ -516,7 +516,7 @@ internal partial class Module1
     internal static unsafe _bstr_t* AssignBstr(_bstr_t* t, _bstr_t* s)
     {
         _bstr_t.Data_t* ptr;
-        _bstr_t.Data_t* ptr2 = (_bstr_t.Data_t*)@new(24uL);
+        _bstr_t.Data_t* ptr2 = (_bstr_t.Data_t*)@new((ulong)sizeof(_bstr_t.Data_t));
         bool flag = false;
         try
         {
@@ -644,7 +644,7 @@ internal partial class Module1
             {
                 if (pwszDomainName != null && pwszUserName != null && pwszPassword != null)
                 {
-                    CEDBUtility* ptr = (CEDBUtility*)@new(9112uL);
+                    CEDBUtility* ptr = (CEDBUtility*)@new((ulong)sizeof(CEDBUtility));
                     bool flag = false;
                     CEDBUtility* ptr2;
                     try
@@ -671,7 +671,7 @@ internal partial class Module1
                 }
                 else
                 {
-                    CEDBUtility* ptr3 = (CEDBUtility*)@new(9112uL);
+                    CEDBUtility* ptr3 = (CEDBUtility*)@new((ulong)sizeof(CEDBUtility));
                     bool flag2 = false;
                     CEDBUtility* ptr4;
                     try
@@ -1594,8 +1594,7 @@ internal partial class Module1
     [SecuritySafeCritical]
     internal static unsafe PowerShellHandleSlot* InitPowerShellSlot(PowerShellHandleSlot* s)
     {
-        IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-        *(long*)s = (long)intPtr.ToPointer();
+        *(long*)s = (long)GCHandle.ToIntPtr(GCHandle.Alloc(null));
         return s;
     }
 
@@ -1603,9 +1602,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static unsafe void FreePowerShellSlot(PowerShellHandleSlot* s)
     {
-        IntPtr value = new IntPtr(*(long*)s);
-        GCHandle gCHandle = (GCHandle)value;
-        gCHandle.Free();
+        GCHandle.FromIntPtr(new IntPtr(*(long*)s)).Free();
         *(long*)s = 0L;
     }
 
@@ -1613,8 +1610,7 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe PowerShellHandleSlot* SetPowerShellWrapper(PowerShellHandleSlot* s, PowerShellWrapper t)
     {
-        IntPtr value = new IntPtr(*(long*)s);
-        GCHandle gCHandle = (GCHandle)value;
+        GCHandle gCHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)s));
         gCHandle.Target = t;
         return s;
     }
@@ -1622,17 +1618,13 @@ internal partial class Module1
     [SecuritySafeCritical]
     internal static unsafe PowerShellWrapper ToPowerShellWrapper(PowerShellHandleSlot* s)
     {
-        IntPtr value = new IntPtr(*(long*)s);
-        GCHandle gCHandle = (GCHandle)value;
-        return (PowerShellWrapper)gCHandle.Target;
+        return (PowerShellWrapper)GCHandle.FromIntPtr(new IntPtr(*(long*)s)).Target;
     }
 
     [SecuritySafeCritical]
     internal static unsafe PowerShellWrapper GetPowerShellWrapper(PowerShellHandleSlot* s)
     {
-        IntPtr value = new IntPtr(*(long*)s);
-        GCHandle gCHandle = (GCHandle)value;
-        return (PowerShellWrapper)gCHandle.Target;
+        return (PowerShellWrapper)GCHandle.FromIntPtr(new IntPtr(*(long*)s)).Target;
     }
 
     internal static unsafe WideString* InsertWideString(WideString* s, ulong _Off, WideString* _Right)
@@ -1950,8 +1942,7 @@ internal partial class Module1
     [SecuritySafeCritical]
     internal static unsafe GcHandleSlot* AllocSlot(GcHandleSlot* s)
     {
-        IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-        *(long*)s = (long)intPtr.ToPointer();
+        *(long*)s = (long)GCHandle.ToIntPtr(GCHandle.Alloc(null));
         return s;
     }
 
@@ -1959,9 +1950,7 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe void FreeSlot(GcHandleSlot* s)
     {
-        IntPtr value = new IntPtr(*(long*)s);
-        GCHandle gCHandle = (GCHandle)value;
-        gCHandle.Free();
+        GCHandle.FromIntPtr(new IntPtr(*(long*)s)).Free();
         *(long*)s = 0L;
     }
 
@@ -1969,8 +1958,7 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe GcHandleSlot* SetSlotMessage(GcHandleSlot* s, string t)
     {
-        IntPtr value = new IntPtr(*(long*)s);
-        GCHandle gCHandle = (GCHandle)value;
+        GCHandle gCHandle = GCHandle.FromIntPtr(new IntPtr(*(long*)s));
         gCHandle.Target = t;
         return s;
     }
@@ -1978,9 +1966,7 @@ internal partial class Module1
     [SecuritySafeCritical]
     internal static unsafe string GetSlotMessage(GcHandleSlot* s)
     {
-        IntPtr value = new IntPtr(*(long*)s);
-        GCHandle gCHandle = (GCHandle)value;
-        return (string)gCHandle.Target;
+        return (string)GCHandle.FromIntPtr(new IntPtr(*(long*)s)).Target;
     }
 
     [SecurityCritical]
@@ -1989,8 +1975,7 @@ internal partial class Module1
     {
         if (LockHandle != null)
         {
-            IntPtr value = new IntPtr(LockHandle);
-            return (ValueType)GCHandle.FromIntPtr(value);
+            return GCHandle.FromIntPtr(new IntPtr(LockHandle));
         }
         return null;
     }
@@ -2096,9 +2081,8 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe int _initatexit_m()
     {
-        bool flag = true;
         int num = 0;
-        if (IncrementAndCheck() == flag)
+        if (IncrementAndCheck())
         {
             IntPtr intPtr = Marshal.AllocHGlobal(256);
             OnExitBegin = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
@@ -2113,8 +2097,7 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe int _initatexit_app_domain()
     {
-        bool flag = true;
-        if (IncrementAndCheck() == flag)
+        if (IncrementAndCheck())
         {
             IntPtr intPtr = Marshal.AllocHGlobal(256);
             __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
