@@ -1,6 +1,6 @@
 // Compiled into the 001 assembly. Off Windows, Module1's imports of Windows and MSVC libraries
 // (KERNEL32.dll, ole32.dll, OLEAUT32.dll, MSVCR100.dll, ...) resolve to the native stand-in built from
-// winstandin.c, which exports only the functions Module1's jobs reach; any other import stays unresolved
+// winstandin.c, which exports only the functions Module1's utility, bookkeeping and helpers reach; any other import stays unresolved
 // (EntryPointNotFoundException). On Windows nothing changes.
 using System;
 using System.IO;

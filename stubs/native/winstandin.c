@@ -1,5 +1,5 @@
 /*
- * Stand-in for the Windows and MSVC runtime functions that Module1's jobs reach
+ * Stand-in for the Windows and MSVC runtime functions that Module1's utility, bookkeeping and helpers reach
  * (ole32, OLEAUT32, KERNEL32, MSVCR100), and for FileTimeToPackedTime of SelvenoUtil.dll, the maker's
  * utility library: the host OS's functions are not rebuilt, only these few,
  * under the names Module1's imports use, so the module's own code runs on an OS without them.

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// Module1's jobs that reach Windows and MSVC functions, run here on the native stand-in.
+// Module1's calls that reach Windows and MSVC functions, run here on the native stand-in.
 public unsafe class NativeStandInTests
 {
     private static bool s_exitCalled;
