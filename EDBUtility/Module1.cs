@@ -1865,7 +1865,7 @@ internal partial class Module1
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe void HandleUnloadException(LanguageSupport* s, Exception innerException)
+    internal static unsafe void CleanUpAfterLoadFailure(LanguageSupport* s, Exception innerException)
     {
         try
         {
@@ -1924,7 +1924,7 @@ internal partial class Module1
         {
             if (flag)
             {
-                HandleUnloadException(s, innerException);
+                CleanUpAfterLoadFailure(s, innerException);
             }
             ThrowModuleLoadException(GetSlotMessage((GcHandleSlot*)s), innerException);
         }
@@ -1932,7 +1932,7 @@ internal partial class Module1
         {
             if (flag)
             {
-                HandleUnloadException(s, null);
+                CleanUpAfterLoadFailure(s, null);
             }
             ThrowModuleLoadException(GetSlotMessage((GcHandleSlot*)s), null);
         }
